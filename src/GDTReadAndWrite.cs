@@ -20,7 +20,7 @@ namespace GDTCSharpConvertLib
 
 
         private static readonly string FormatRead;
-        private static readonly string FromatWrite;
+        private static readonly string FormatWrite;
 
         /// <summary>
         /// Runs on first use of the class; if either template file is missing, the type initializer
@@ -30,7 +30,7 @@ namespace GDTCSharpConvertLib
         {
             string strFormatFilePath = GetFormatFilePath();
             FormatRead = File.ReadAllText(strFormatFilePath + "\\" + @"B1Read.xml");
-            FromatWrite = File.ReadAllText(strFormatFilePath + "\\" + @"B1Write.xml");
+            FormatWrite = File.ReadAllText(strFormatFilePath + "\\" + @"B1Write.xml");
         }
 
         private static string GetFormatFilePath()
@@ -81,14 +81,14 @@ namespace GDTCSharpConvertLib
                 new XElement(XName.Get("root"), new XElement(XName.Get("ECGPatInfo")))
             );
 
-            IEnumerable<XElement> filelds = gdtTemplate.Element(XName.Get("root")).Element(XName.Get("ECGPatInfo")).Elements();
+            IEnumerable<XElement> fields = gdtTemplate.Element(XName.Get("root")).Element(XName.Get("ECGPatInfo")).Elements();
             XElement destParent = examInfo.Element(XName.Get("root")).Element(XName.Get("ECGPatInfo"));
 
-            foreach (XElement filed in filelds)
+            foreach (XElement field in fields)
             {
                 // Each template element's text starts with the GDT field key, followed by an
                 // optional colon and further text that is ignored here.
-                string keyName = filed.Value.Split(':')[0];
+                string keyName = field.Value.Split(':')[0];
 
                 if (gdtDictionary.ContainsKey(keyName))
                 {
@@ -98,16 +98,16 @@ namespace GDTCSharpConvertLib
                     {
                         string[] values = gdtDictionary[keyName].Split('\u000B');
                         string value = string.Join("\n", values);
-                        destParent.Add(new XElement(filed.Name, value));
+                        destParent.Add(new XElement(field.Name, value));
                     }
                     else
                     {
-                        destParent.Add(new XElement(filed.Name, gdtDictionary[keyName]));
+                        destParent.Add(new XElement(field.Name, gdtDictionary[keyName]));
                     }
                 }
                 else
                 {
-                    destParent.Add(new XElement(filed.Name, ""));
+                    destParent.Add(new XElement(field.Name, ""));
                 }
             }
 
@@ -128,10 +128,10 @@ namespace GDTCSharpConvertLib
             try
             {
                 // Templates are parsed on every call so the shared strings are never mutated.
-                XDocument gdtTemplate = XDocument.Parse(FromatWrite);
+                XDocument gdtTemplate = XDocument.Parse(FormatWrite);
                 XDocument examInfo = XDocument.Parse(strExamInfo);
 
-                IEnumerable<XElement> filelds = gdtTemplate.Element(XName.Get("root")).Element(XName.Get("ECGPatInfo")).Elements();
+                IEnumerable<XElement> fields = gdtTemplate.Element(XName.Get("root")).Element(XName.Get("ECGPatInfo")).Elements();
                 IEnumerable<XElement> items = examInfo.Element(XName.Get("root")).Element(XName.Get("ECGPatInfo")).Elements();
 
                 List<Tuple<string, string>> tuples = new List<Tuple<string, string>>();
@@ -144,12 +144,12 @@ namespace GDTCSharpConvertLib
                     string value = "";
 
                     // Only the first template field with a matching element name is used.
-                    foreach (XElement filed in filelds)
+                    foreach (XElement field in fields)
                     {
-                        if (filed.Name.LocalName == item.Name.LocalName)
+                        if (field.Name.LocalName == item.Name.LocalName)
                         {
                             hasColumn = true;
-                            key = filed.Value.Split(':')[0];
+                            key = field.Value.Split(':')[0];
                             value = item.Value;
                             break;
                         }
@@ -159,8 +159,8 @@ namespace GDTCSharpConvertLib
                     {
                         // A multi-line value becomes several records with the same key, one per
                         // line; an empty value still yields one record with an empty string.
-                        string[] friendsNames = value.Split('\n');
-                        tuples.AddRange(friendsNames.Select(v => new Tuple<string, string>(key, v)));
+                        string[] lines = value.Split('\n');
+                        tuples.AddRange(lines.Select(v => new Tuple<string, string>(key, v)));
                     }
                     else
                     {
