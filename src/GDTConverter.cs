@@ -260,20 +260,20 @@ namespace GDTCSharpConvertLib
         /// <param name="strXML">XML文档</param>
         private bool ParseXML(string strXML)
         {
-            XmlDocument xnl = GetXMLDocument(strXML);
-            if (xnl == null)
+            XmlDocument xmlDoc = GetXMLDocument(strXML);
+            if (xmlDoc == null)
                 return false;
 
             // Each missing element yields an empty string rather than null, overwriting any
             // earlier value.
-            _patientID = GetXMLItem(xnl, "PatientID");
-            _firstName = GetXMLItem(xnl, "FirstName");
-            _name = GetXMLItem(xnl, "Name");
-            _sex = GetXMLItem(xnl, "Sex");
+            _patientID = GetXMLItem(xmlDoc, "PatientID");
+            _firstName = GetXMLItem(xmlDoc, "FirstName");
+            _name = GetXMLItem(xmlDoc, "Name");
+            _sex = GetXMLItem(xmlDoc, "Sex");
 
-            _birthday = GetXMLItem(xnl, "BirthDate");
-            _examinationDate = GetXMLItem(xnl, "ExaminationDate");
-            _examinationTime = GetXMLItem(xnl, "ExaminationTime");
+            _birthday = GetXMLItem(xmlDoc, "BirthDate");
+            _examinationDate = GetXMLItem(xmlDoc, "ExaminationDate");
+            _examinationTime = GetXMLItem(xmlDoc, "ExaminationTime");
 
             return true;
         }
@@ -287,9 +287,9 @@ namespace GDTCSharpConvertLib
         {
             try
             {
-                XmlDocument xnl = new XmlDocument();
-                xnl.LoadXml(strXML);
-                return xnl;
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(strXML);
+                return xmlDoc;
             }
             catch
             {
